@@ -786,7 +786,7 @@ namespace LD10Tanks
                 world = tankmtx_gun;
                 m_normal_shader.Parameters["World"].SetValue(world);
                 m_normal_shader.Parameters["WorldViewProj"].SetValue(world * m_view_mtx * m_proj_mtx);
-                m_normal_shader.Parameters["LightColor"].SetValue(basecolor);
+                m_normal_shader.Parameters["LightColor"].SetValue(gunscolor);
                 m_normal_shader.CommitChanges();
                 Render(graphics, m_tank_meshes.meshvtx_top[(int)tank.type], m_tank_meshes.meshidx_top[(int)tank.type]);
 

@@ -76,8 +76,8 @@ namespace LD10Tanks
         }
 
         /// <summary>
-        /// Returns true only for a level's first record; a lower score replaces the old one but
-        /// still returns false.
+        /// Returns true whenever the score becomes the level's record: its first one or a lower
+        /// one.
         /// </summary>
         public bool RecordScore(int level_id, float score)
         {
@@ -91,6 +91,7 @@ namespace LD10Tanks
                 {
                     m_id_score_map[level_id] = score;
                     // new highscore
+                    return true;
                 }
                 return false;
             }
