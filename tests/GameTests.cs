@@ -131,6 +131,38 @@ namespace LD10Tanks.Tests
             }
         }
 
+        [Fact]
+        public void StartOpensOnFirstLevelWithoutBestTime()
+        {
+            string file = Path.Combine(StorageContainer.TitleLocation, "save.dat");
+            var scores = new Highscores();
+            scores.RecordScore(1, 5f);
+            scores.Save();
+            int current = -1;
+            try
+            {
+                using (var game = new GameMain())
+                using (var timer = new System.Windows.Forms.Timer())
+                {
+                    // Closes the window once a few frames have run; Run returns after OnExiting.
+                    timer.Interval = 500;
+                    timer.Tick += (s, e) =>
+                    {
+                        current = (int)typeof(GameMain).GetField("m_current_level",
+                            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(game);
+                        System.Windows.Forms.Application.OpenForms[0].Close();
+                    };
+                    timer.Start();
+                    game.Run();
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+            Assert.Equal(1, current);
+        }
+
         private static ActiveLevel Play(int level_idx, int start, Vector3 look_dir, Action<ActiveLevel> before_fire)
         {
             GameLevel src = new GameLevelList().levels[level_idx];

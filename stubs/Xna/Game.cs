@@ -100,6 +100,7 @@ namespace Microsoft.Xna.Framework
                     Draw(time);
                     m_form.Invalidate();
                 };
+                m_form.FormClosed += (s, e) => timer.Stop();
                 timer.Start();
                 Application.Run(m_form);
             }
