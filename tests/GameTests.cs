@@ -67,7 +67,7 @@ namespace LD10Tanks.Tests
                 return false;
             };
             bool before = true;
-            ActiveLevel level = Play(1, 0, Vector3.UnitX, lvl => before = in_wall(lvl));
+            ActiveLevel level = Play(1, 0, new Vector3(1, 0, 0), lvl => before = in_wall(lvl));
             try
             {
                 Assert.False(before);

@@ -92,7 +92,6 @@ namespace Microsoft.Xna.Framework
         public float Z;
 
         public static readonly Vector3 Zero = new Vector3(0, 0, 0);
-        public static readonly Vector3 UnitX = new Vector3(1, 0, 0);
         public static readonly Vector3 UnitY = new Vector3(0, 1, 0);
 
         public Vector3(float x, float y, float z)
