@@ -86,6 +86,11 @@ namespace Microsoft.Xna.Framework
 
             Initialize();
 
+            // Like XNA's fixed time step: Update sees 1/60 s, once for each whole step of real time
+            // that has passed, catching up at most half a second after a stall; then one Draw.
+            TimeSpan step = TimeSpan.FromTicks(TimeSpan.TicksPerSecond / 60);
+            TimeSpan max_lag = TimeSpan.FromSeconds(0.5);
+            GameTime time = new GameTime(step);
             Stopwatch clock = Stopwatch.StartNew();
             TimeSpan last = TimeSpan.Zero;
             using (Timer timer = new Timer())
@@ -94,9 +99,9 @@ namespace Microsoft.Xna.Framework
                 timer.Tick += (s, e) =>
                 {
                     TimeSpan now = clock.Elapsed;
-                    GameTime time = new GameTime(now - last);
-                    last = now;
-                    Update(time);
+                    if (now - last > max_lag) last = now - max_lag;
+                    for (; now - last >= step; last += step)
+                        Update(time);
                     Draw(time);
                     m_form.Invalidate();
                 };
