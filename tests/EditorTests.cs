@@ -62,6 +62,22 @@ namespace TankLevelEditor.Tests
                 Assert.Equal(new PointF(9.5f, 0.75f), w.pt2);
                 Assert.Equal(WallType.HoleDeep, w.Type);
                 Assert.Equal(1.5f, w.Thickness);
+
+                // A damaged file is reported before a Save could overwrite it.
+                File.WriteAllText("levels.xml", "<levels><level><name value=\"Bridge\" />");
+                string shown = null;
+                using (var timer = new Timer())
+                {
+                    timer.Interval = 200;
+                    timer.Tick += (s, e) =>
+                    {
+                        shown = Application.OpenForms[0].Text;
+                        Application.OpenForms[0].Close();
+                    };
+                    timer.Start();
+                    new LevelList();
+                }
+                Assert.Equal("Error loading!", shown);
             }
             finally
             {

@@ -9,6 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -159,7 +160,8 @@ namespace TankLevelEditor
         public LevelList()
         {
             // Each level and item is added before its values are read, so on any exception the
-            // list keeps what was parsed so far, and stays empty when the file is missing.
+            // list keeps what was parsed so far, and stays empty when the file is missing. A file
+            // that can't be read is reported, since a later Save overwrites it.
             try
             {
                 XmlDocument doc = new XmlDocument();
@@ -203,8 +205,13 @@ namespace TankLevelEditor
                     }
                 }
             }
-            catch
+            catch (FileNotFoundException)
             { }
+            catch (Exception e)
+            {
+                Console.WriteLine(e);
+                MessageBox.Show(e.ToString(), "Error loading!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
         }
 
         public void Save()

@@ -142,6 +142,7 @@ namespace TankLevelEditor
                     Pen p = new Pen(brush);
 
                     g.DrawEllipse(p, pt.X - r, pt.Y - r, r * 2, r * 2);
+                    p.Dispose();
 
                     g.FillRectangle(brush, pt.X - 2, pt.Y - 2, 4, 4);
                 }
@@ -186,6 +187,7 @@ namespace TankLevelEditor
                     g.DrawLine(p, pt1.X - vx * d, pt1.Y - vy * d, pt1.X + vx * d, pt1.Y + vy * d);
                     g.DrawLine(p, pt0.X - vx * d, pt0.Y - vy * d, pt1.X - vx * d, pt1.Y - vy * d);
                     g.DrawLine(p, pt0.X + vx * d, pt0.Y + vy * d, pt1.X + vx * d, pt1.Y + vy * d);
+                    p.Dispose();
 
                     g.FillRectangle(brush, pt0.X - 2, pt0.Y - 2, 4, 4);
                     g.FillRectangle(brush, pt1.X - 2, pt1.Y - 2, 4, 4);
