@@ -151,8 +151,8 @@ namespace TankLevelEditor
                 {
                     bool active = wall == ActiveItem;
 
-                    PointF pt0 = MapToScreen(wall.pt1);
-                    PointF pt1 = MapToScreen(wall.pt2);
+                    PointF end1 = MapToScreen(wall.pt1);
+                    PointF end2 = MapToScreen(wall.pt2);
                     // Half the wall thickness in pixels; the default 0.5 at AreaSize 300 gives
                     // 7.5.
                     float d = MapToScreen(wall.Thickness) * 0.5f;
@@ -160,8 +160,8 @@ namespace TankLevelEditor
                     // For wall direction (dx, dy) the perpendicular is (-dy, dx); once normalized
                     // it offsets both ends by half the thickness to outline the wall as a
                     // rectangle. A wall from (0,0) to (30,0) pixels gives (0,1).
-                    float vx = -(pt1.Y - pt0.Y);
-                    float vy = pt1.X - pt0.X;
+                    float vx = -(end2.Y - end1.Y);
+                    float vy = end2.X - end1.X;
                     float m = (float)Math.Sqrt(vx * vx + vy * vy);
                     // Ends closer than 0.01 pixels have no usable direction, so the offset is
                     // zeroed and the outline collapses to a single segment.
@@ -183,14 +183,14 @@ namespace TankLevelEditor
                     Pen p = new Pen(brush);
 
                     // The first two lines are the end caps, the last two the long sides.
-                    g.DrawLine(p, pt0.X - vx * d, pt0.Y - vy * d, pt0.X + vx * d, pt0.Y + vy * d);
-                    g.DrawLine(p, pt1.X - vx * d, pt1.Y - vy * d, pt1.X + vx * d, pt1.Y + vy * d);
-                    g.DrawLine(p, pt0.X - vx * d, pt0.Y - vy * d, pt1.X - vx * d, pt1.Y - vy * d);
-                    g.DrawLine(p, pt0.X + vx * d, pt0.Y + vy * d, pt1.X + vx * d, pt1.Y + vy * d);
+                    g.DrawLine(p, end1.X - vx * d, end1.Y - vy * d, end1.X + vx * d, end1.Y + vy * d);
+                    g.DrawLine(p, end2.X - vx * d, end2.Y - vy * d, end2.X + vx * d, end2.Y + vy * d);
+                    g.DrawLine(p, end1.X - vx * d, end1.Y - vy * d, end2.X - vx * d, end2.Y - vy * d);
+                    g.DrawLine(p, end1.X + vx * d, end1.Y + vy * d, end2.X + vx * d, end2.Y + vy * d);
                     p.Dispose();
 
-                    g.FillRectangle(brush, pt0.X - 2, pt0.Y - 2, 4, 4);
-                    g.FillRectangle(brush, pt1.X - 2, pt1.Y - 2, 4, 4);
+                    g.FillRectangle(brush, end1.X - 2, end1.Y - 2, 4, 4);
+                    g.FillRectangle(brush, end2.X - 2, end2.Y - 2, 4, 4);
                 }
             }
         }
