@@ -96,8 +96,8 @@ namespace LD10Tanks
         {
             m_particle_mgr = particle_mgr;
 
-            float zMin = -GroundDepth;
-            float zMax = 1.0f;
+            float y_min = -GroundDepth;
+            float y_max = 1.0f;
 
             float size = GameXZSize;
 
@@ -105,11 +105,11 @@ namespace LD10Tanks
 
             // The grid is padded by 0.57 on every side beyond the playfield so the surface closes
             // at the edges and the box faces get triangles.
-            MarchingCubes farts = new MarchingCubes(new BoundingBox(
-                new Vector3(-size * 0.5f - 0.57f, zMin - 0.57f, -size * 0.5f - 0.57f),
-                new Vector3( size * 0.5f + 0.57f, zMax + 0.57f,  size * 0.5f + 0.57f)), CellSize);
+            MarchingCubes generator = new MarchingCubes(new BoundingBox(
+                new Vector3(-size * 0.5f - 0.57f, y_min - 0.57f, -size * 0.5f - 0.57f),
+                new Vector3( size * 0.5f + 0.57f, y_max + 0.57f,  size * 0.5f + 0.57f)), CellSize);
 
-            m_tri_gen = new BackgroundCubes(farts);
+            m_tri_gen = new BackgroundCubes(generator);
         }
 
         public void Quit()

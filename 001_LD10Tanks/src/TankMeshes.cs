@@ -154,8 +154,8 @@ namespace LD10Tanks
 
             // Multiplying by zero keeps the sphere centred at the origin with the full
             // BulletRadius.
-            float three_offs = upper_h * 0.0f;
-            level.FieldSolid.AddSphere(new Vector3(0, three_offs, 0), BulletRadius - three_offs);
+            float sphere_offs = upper_h * 0.0f;
+            level.FieldSolid.AddSphere(new Vector3(0, sphere_offs, 0), BulletRadius - sphere_offs);
         }
         private void AddTopHighPoly(EvalLevel level, int guns)
         {
