@@ -377,8 +377,7 @@ namespace LD10Tanks
             Vector3 pos = new Vector3(ctr.X, y, ctr.Y);
             float length = dir.Length();
             float wall_height = Math.Abs(height);
-            float wall_thickness = thickness;
-            dest.AddBox(pos, dir, false_up, length, wall_height, wall_thickness);
+            dest.AddBox(pos, dir, false_up, length, wall_height, thickness);
         }
 
     }

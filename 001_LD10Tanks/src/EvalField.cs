@@ -170,9 +170,9 @@ namespace LD10Tanks
                 Vector3 d = pt - m_boxes[i].center;
                 // Distance from the centre along each box axis; the point is inside when every
                 // value is within that axis's half-size.
-                float dx = (float)Math.Abs(Vector3.Dot(d, m_boxes[i].axis_x));
-                float dy = (float)Math.Abs(Vector3.Dot(d, m_boxes[i].axis_y));
-                float dz = (float)Math.Abs(Vector3.Dot(d, m_boxes[i].axis_z));
+                float dx = Math.Abs(Vector3.Dot(d, m_boxes[i].axis_x));
+                float dy = Math.Abs(Vector3.Dot(d, m_boxes[i].axis_y));
+                float dz = Math.Abs(Vector3.Dot(d, m_boxes[i].axis_z));
 
                 if(dx <= m_boxes[i].size.X &&
                     dy <= m_boxes[i].size.Y &&

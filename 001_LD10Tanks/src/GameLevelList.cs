@@ -85,9 +85,9 @@ namespace LD10Tanks
         {
             // Floats are stored as 16.16 fixed-point integers: 98304 reads as 1.5. The default
             // goes through the same encoding so it round-trips.
-            int fd = (int)(def * (float)(1 << 16));
+            int fd = (int)(def * (1 << 16));
             int v = GetIntValue(node, fd);
-            return (float)v / (float)(1 << 16);
+            return (float)v / (1 << 16);
         }
     }
 }

@@ -410,7 +410,7 @@ namespace LD10Tanks
             // Update camera view matrix
             m_view_mtx = Matrix.CreateRotationY(m_cam_ang_y) * Matrix.CreateRotationX(m_cam_ang_x) * Matrix.CreateTranslation(0, 0, -7);
             m_proj_mtx = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(80),
-                (float)graphics.GraphicsDevice.Viewport.Width / (float)graphics.GraphicsDevice.Viewport.Height, 0.1f, 50f);
+                (float)graphics.GraphicsDevice.Viewport.Width / graphics.GraphicsDevice.Viewport.Height, 0.1f, 50f);
 
             m_active_level.Update((float)time.ElapsedGameTime.TotalSeconds);
             m_particle_mgr.Update((float)time.ElapsedGameTime.TotalSeconds);

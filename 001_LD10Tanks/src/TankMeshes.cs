@@ -129,7 +129,7 @@ namespace LD10Tanks
             // bolts
             for (int i = 0; i < 5; i++)
             {
-                float angle = (float)i / (float)5 * (float)Math.PI * 2.0f;
+                float angle = (float)i / 5 * (float)Math.PI * 2.0f;
                 float x = (float)Math.Cos(angle) * MainRadius;
                 float z = (float)Math.Sin(angle) * MainRadius;
 
@@ -142,7 +142,7 @@ namespace LD10Tanks
 
             for(int i = 0; i < 17; i++)
             {
-                float angle = (float)i / (float)17 * (float)Math.PI * 2.0f;
+                float angle = (float)i / 17 * (float)Math.PI * 2.0f;
                 float x1 = (float)Math.Cos(angle) * MainRadius*0.5f;
                 float z1 = (float)Math.Sin(angle) * MainRadius*0.5f;
                 float x2 = (float)Math.Cos(angle) * MainRadius * 0.8f;
